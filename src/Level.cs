@@ -390,6 +390,13 @@ namespace Hyperbolic
                     case "GoalPoint":
                         sprites.Add(new GoalPoint(position, this));
                         break;
+                    case "Star":
+                        sprites.Add(new Star(position, this));
+                        break;
+                    case "ScantCoin":
+                        int coinIndex = int.Parse(node.ChildNodes[0].InnerText);
+                        sprites.Add(new ScantCoin(position, coinIndex, this));
+                        break;
                     case "FallingBlock":
                         sprites.Add(new FallingBlock(position, this));
                         break;
@@ -573,6 +580,7 @@ namespace Hyperbolic
             // The medal starts far above the screen at y = -1200. Update only begins moving it 1 s
             // into the ending sequence.
             medalHudObject = new FallingHUDObject(new Vector2(360, -1200), 180, LoadTexture("UI/" + medalTextureName), 250, 250, this);
+            levelEndingEffects.Add(new ParticleExplosion(new Vector2(485, 305), this));
         }
 
         private void SaveStats()

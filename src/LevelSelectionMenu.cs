@@ -199,9 +199,9 @@ namespace Hyperbolic
 						}
 					}
 					
-					// Buttons use 1280x720-style layout coordinates, so the touch is scaled down;
-					// only Relation.Y is used for both axes.
-					vector /= HyperbolicGame.Relation.Y;
+					// Buttons use 1280x720-style layout coordinates, so the touch is scaled down
+					// on each axis.
+					vector = new Vector2 (vector.X / HyperbolicGame.Relation.X, vector.Y / HyperbolicGame.Relation.Y);
 
 
 
