@@ -55,10 +55,11 @@ namespace Hyperbolic.Tests
             GameRunner runner = new GameRunner();
 
             runner.Tap(125, 125);
-            runner.Tap(125, 285);
             Assert.False(runner.Game.PlayMusic);
+            Assert.Equal("False", GameRunner.SaveLines()[1]);
+            runner.Tap(125, 285);
             Assert.False(runner.Game.PlaySFX);
-            Assert.Equal(new[] { "False", "False" }, GameRunner.SaveLines().Skip(1).Take(2));
+            Assert.Equal("False", GameRunner.SaveLines()[2]);
 
             runner.Tap(1075, 125);
             Assert.True((bool)typeof(MainMenu).GetField("showInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runner.Game.Menu));
@@ -313,7 +314,7 @@ namespace Hyperbolic.Tests
             Color floor = new Color(0x60, 0x40, 0xa0);
             Assert.Equal(floor, pixels[HyperbolicGame.Resolution.X * 2 + 400]);
             Assert.Equal(floor, pixels[HyperbolicGame.Resolution.X * 2 + 40]);
-            Assert.NotEqual(floor, pixels[HyperbolicGame.Resolution.X * (HyperbolicGame.Resolution.Y - 20) + 40]);
+            Assert.NotEqual(pixels[HyperbolicGame.Resolution.X * 400 + 400], pixels[HyperbolicGame.Resolution.X * 400 + 40]);
         }
 
         [Fact]

@@ -104,8 +104,8 @@ namespace Hyperbolic.Tests
             Assert.True(level.levelRestarting);
 
             level = runner.StartLevel(1, "factory12");
-            runner.Frames(1);
-            level.player.Position = new Vector2(64, -level.Camera.Position.Y + HyperbolicGame.Height + 150);
+            level.Camera.Position = Vector2.Zero;
+            level.player.Position = new Vector2(64, HyperbolicGame.Height + 150);
             runner.Frames(1);
             Assert.True(level.levelRestarting);
         }
