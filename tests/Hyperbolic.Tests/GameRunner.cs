@@ -46,13 +46,15 @@ namespace Hyperbolic.Tests
         TimeSpan time;
 
         /// <summary>
-        /// Runs the game's own Update for each frame of a fixed 60th of a second, then draws once.
+        /// Runs a frame of a fixed 60th of a second as Game.Tick does, with the game's own Update,
+        /// that many times, then draws once.
         /// </summary>
         public void Frames(int count)
         {
             for (int i = 0; i < count; i++)
             {
                 time += frame;
+                FrameworkDispatcher.Update();
                 update.Invoke(Game, new object[] { new GameTime(time, frame) });
             }
             draw.Invoke(Game, new object[] { new GameTime(time, frame) });
