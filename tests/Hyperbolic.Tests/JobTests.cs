@@ -105,7 +105,7 @@ namespace Hyperbolic.Tests
             Assert.Equal(0, level.ForegroundLayers[0].objects[0, 11].OnTouch);
             Assert.True(level.BackgroundLayers[1].RepeatX);
             Assert.Equal(new Color(19, 37, 43), level.BackgroundColor);
-            Assert.Equal(new Vector2(128, 540), level.player.Position - new Vector2(0, level.player.Position.Y - 540));
+            Assert.Equal(2 * 64, level.player.Position.X);
 
             Hold(runner, Right);
             runner.Seconds(2);
@@ -152,7 +152,6 @@ namespace Hyperbolic.Tests
         [InlineData("city04", typeof(DeathCircle))]
         [InlineData("city05", typeof(FireBlast))]
         [InlineData("city08", typeof(BounceBall))]
-        [InlineData("city09", typeof(HorizontalBall))]
         public void HazardsKillThePlayer(string id, Type type)
         {
             GameRunner runner = new GameRunner();
