@@ -25,8 +25,8 @@ namespace Hyperbolic
             // block from below passes through it.
             if (collision == Collision.TOP && player.velocity.Y > 0)
             {
-                // Snap the player onto the top edge so they don't sink into the block.
-                player.Position = new Vector2(player.Position.X, position.Y - player.Rect.Height);
+                // Snap the player's hitbox onto the top edge so they don't sink into the block.
+                player.Position = new Vector2(player.Position.X, player.Position.Y - (player.Rect.Bottom - position.Y));
                 player.Standing = true;
                 player.isOnGround = true;
                 playerStanding = true;

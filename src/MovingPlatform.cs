@@ -39,9 +39,9 @@ namespace Hyperbolic
 
 		public override void OnPlayerCollision (int collision, Player player)
 		{
-			// Collision code 1 snaps the player onto the top surface and marks them grounded.
+			// Collision code 1 snaps the player's hitbox onto the top surface and marks them grounded.
 			if (collision == 1) {
-				player.Position = new Vector2 (player.Position.X, position.Y - player.Rect.Height);
+				player.Position = new Vector2 (player.Position.X, player.Position.Y - (player.Rect.Bottom - position.Y));
 				player.Standing = true;
 				player.isOnGround = true;
 
@@ -61,9 +61,9 @@ namespace Hyperbolic
 				// distance 100 from center it is 100 px/s.
 				float speed = MathHelper.Clamp (10000 / System.Math.Abs (center - (position.X - startPos.X)), 30, 250);
 
-				// Direction flips once past either end, so the platform can overshoot by one
-				// frame's step.
-				if (position.X > endPoint || position.X < startPos.X) {
+				// Direction flips once past either end, only while still heading outward, so the
+				// platform can overshoot by one frame's step without turning back and forth there.
+				if ((position.X > endPoint && direction.X > 0) || (position.X < startPos.X && direction.X < 0)) {
 					direction.X *= -1f;
 				}
 

@@ -172,6 +172,7 @@ namespace Hyperbolic.Tests
             runner.Seconds(1);
             Assert.True(platform.Position.X > 9 * 64 + 100);
             Assert.InRange(level.player.Position.X - platform.Position.X, offset - 2, offset + 2);
+            Assert.InRange(level.player.Rect.Bottom - platform.Rect.Top, 0, 2);
 
             level = runner.StartLevel(0, "city07");
             FallingBlock block = level.Sprites.OfType<FallingBlock>().First();

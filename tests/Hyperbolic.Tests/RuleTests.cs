@@ -216,10 +216,11 @@ namespace Hyperbolic.Tests
             Assert.Contains(blast.Skip(blast.FindIndex(rect => rect.Height == 0)), rect => rect.Height == 128);
             Assert.All(Track(new FireBlast(new Vector2(0, 256), 0, true, 100, level), 2), rect => Assert.Equal(256, rect.Top));
 
-            List<Rectangle> horizontal = Track(new MovingPlatform(new Vector2(640, 320), MovingPlatform.HORIZONTAL, 3, null, 2, level), 8);
+            List<Rectangle> horizontal = Track(new MovingPlatform(new Vector2(640, 320), MovingPlatform.HORIZONTAL, 4, null, 2, level), 12);
             Assert.InRange(horizontal.Min(rect => rect.X), 630, 640);
-            Assert.InRange(horizontal.Max(rect => rect.X), 640 + 192, 640 + 202);
-            Assert.Contains(horizontal.Skip(horizontal.FindIndex(rect => rect.X >= 640 + 192)), rect => rect.X <= 640);
+            Assert.InRange(horizontal.Max(rect => rect.X), 640 + 256, 640 + 266);
+            int back = horizontal.FindIndex(horizontal.FindIndex(rect => rect.X >= 640 + 256), rect => rect.X < 640);
+            Assert.Contains(horizontal.Skip(back), rect => rect.X >= 640 + 256);
 
             List<Rectangle> vertical = Track(new MovingPlatform(new Vector2(640, 320), MovingPlatform.VERTICAL, 2, null, 2, level), 4);
             Assert.InRange(vertical.Min(rect => rect.Y), 310, 320);
