@@ -30,8 +30,7 @@ namespace Hyperbolic
             List<string> lines = new List<string>();
             int lineCount = 0;
 
-            // Start with an empty line. If the first word is too wide, an empty line 0 is left
-            // above it.
+            // Start with an empty line. A new line is only begun once the current one holds a word.
             lines.Add("");
 
             foreach (string str in strings)
@@ -39,7 +38,7 @@ namespace Hyperbolic
                 float strWidth = font.MeasureString(str).X * scale;
                 float lineWidth2 = font.MeasureString(lines[lineCount]).X * scale;
 
-                if (lineWidth2 + strWidth > lineWidth)
+                if (lines[lineCount] != "" && lineWidth2 + strWidth > lineWidth)
                 {
                     lineCount++;    
                     lines.Add("");

@@ -84,6 +84,7 @@ namespace Hyperbolic
         FallingHUDObject medalHudObject;
         List<ParticleEffect> levelEndingEffects;
         int attempts;
+        int savedAttempts;
         float totalLevelTime;
         float blendingSize;
         float levelLoadingTimer = 0;
@@ -510,6 +511,7 @@ namespace Hyperbolic
             sprites.Clear();
             EndTime = TimeSpan.FromMilliseconds(levelTimer);
             LevelEnding = true;
+            levelEndingTimer = 0;
             player.Controllable = false;
 
             game.PlaySound("level_finished", 1f);
@@ -522,7 +524,8 @@ namespace Hyperbolic
             if (levelInfo.BestTime == TimeSpan.Zero || EndTime < levelInfo.BestTime)
                 levelInfo.BestTime = EndTime;
             // The current run's time is added here because Reset, which normally adds it, is not
-            // called when a level is finished.
+            // called when a level is finished. A retry from the completion screen zeroes
+            // levelTimer before Reset runs.
             totalLevelTime += levelTimer;
             SaveStats();
             // Reaching this level switches straight to the game-finished screen. Execution still
@@ -585,8 +588,11 @@ namespace Hyperbolic
 
         private void SaveStats()
         {
-            game.TotalAttemps += attempts;
+            // Only what was added since the last save goes into the totals.
+            game.TotalAttemps += attempts - savedAttempts;
             game.TotalPlayTime += TimeSpan.FromMilliseconds(totalLevelTime);
+            savedAttempts = attempts;
+            totalLevelTime = 0;
             game.UpdateSavegame();
         }
 
@@ -684,8 +690,7 @@ namespace Hyperbolic
                 if (levelEndingTimer > 1.5f)
                 {
                     // Removing by index while walking forward skips the element after each removed
-                    // one until the next frame. The same pattern is used for the sprite and effect
-                    // lists below.
+                    // one until the next frame. The same pattern is used for the effect lists below.
                     for (int i = 0; i < levelEndingEffects.Count; i++)
                     {
                         ParticleEffect effect = levelEndingEffects[i];
@@ -719,6 +724,7 @@ namespace Hyperbolic
                         if (buttonCompletedRetry.Contains(touchLocation))
                         {
                             LevelEnding = false;
+                            levelTimer = 0;
                             Retry();
                         }
                         if (buttonCompletedQuit.Contains(touchLocation))
@@ -766,7 +772,10 @@ namespace Hyperbolic
                 {
                     ICollectable temp = (ICollectable)tempSprite;
                     if (temp.Collected)
+                    {
                         sprites.Remove(tempSprite);
+                        i--;
+                    }
                 }
             }
             if (powerupAnimatedFont != null)

@@ -166,6 +166,7 @@ namespace Hyperbolic
             }
 
             isBoosting = false;
+            speedBoostTimer = 0;
         }
 
         public override void Update(GameTime gameTime)
@@ -416,6 +417,11 @@ namespace Hyperbolic
                             jumpTime = 0;
                             jumpLaunchVelocity = JUMP_LAUNCH_VELOCITY;
                             maxJumpTime = MAX_JUMP_TIME;
+                            if (level.LevelID == "space01")
+                            {
+                                jumpLaunchVelocity = -1600;
+                                maxJumpTime = 1.2f;
+                            }
                             isBouncing = false;
                         }
 

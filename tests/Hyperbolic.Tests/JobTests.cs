@@ -224,6 +224,8 @@ namespace Hyperbolic.Tests
             runner.Tap(Pause.X, Pause.Y);
             runner.Tap(925, 425);
             Assert.Equal(HyperbolicGame.State.LevelSelection, runner.Game.GameState);
+            Assert.Equal(2, runner.Game.TotalAttemps);
+            Assert.InRange(runner.Game.TotalPlayTime.TotalSeconds, 1, 1.5);
             Assert.Same(runner.Game.menuSong, MediaPlayer.Queue.ActiveSong);
         }
 
