@@ -206,9 +206,9 @@ namespace Hyperbolic
             {
                 // Converts screen-pixel touches into the game's virtual coordinates before testing
                 // them against the on-screen buttons.
-                float resolutionX = (float)HyperbolicGame.Resolution.X / HyperbolicGame.Width;
-                float resolutionY = (float)HyperbolicGame.Resolution.Y / HyperbolicGame.Height;
-                Vector2 touchPos = new Vector2(touch.Position.X / resolutionX, touch.Position.Y / resolutionY);
+                float scaleX = (float)HyperbolicGame.Resolution.X / HyperbolicGame.Width;
+                float scaleY = (float)HyperbolicGame.Resolution.Y / HyperbolicGame.Height;
+                Vector2 touchPos = new Vector2(touch.Position.X / scaleX, touch.Position.Y / scaleY);
                
                 if (level.buttonLeft.Contains(touchPos)) xDirection = -1;
                 if (level.buttonRight.Contains(touchPos)) xDirection = 1;
@@ -384,15 +384,15 @@ namespace Hyperbolic
                 {
                     int collision = level.GetCollision(x, y);
 
-                    // Tile value 1 is skipped entirely, so the player passes through it.
-                    if (collision == 1)
+                    // Empty tiles are skipped entirely, so the player passes through them.
+                    if (collision == Blocks.EMPTY)
                         continue;
 
                     Rectangle tileBounds = new Rectangle(x * HyperbolicGame.Tilesize, y * HyperbolicGame.Tilesize, HyperbolicGame.Tilesize, HyperbolicGame.Tilesize);
                     Vector2 depth = bounds.GetIntersectionDepth(tileBounds);
                     int blockCollision = Collides(tileBounds);
 
-                    if (collision != 0)
+                    if (collision != Blocks.SOLID)
                     {
                         // Special blocks may react and change the collision value that is used
                         // below.
@@ -403,14 +403,14 @@ namespace Hyperbolic
                     {
                         float absDepthX = Math.Abs(depth.X);
 
-                        if (collision != 1 && blockCollision == 2)
+                        if (collision != Blocks.EMPTY && blockCollision == Collision.BOTTOM)
                         {
                             isOnGround = true;
                         }
 
                         // This is a head hit: pushing out vertically cancels the jump. The depth
                         // of more than 9 px ignores corner grazes.
-                        if (blockCollision == 1 && collision == 0 && absDepthX > 9f)
+                        if (blockCollision == Collision.TOP && collision == Blocks.SOLID && absDepthX > 9f)
                         {
                             position = new Vector2(position.X, position.Y + depth.Y);
                             bounds = Rect;
@@ -431,9 +431,9 @@ namespace Hyperbolic
                             bounds = Rect;
                         }
                         
-                        if (collision == 0)
+                        if (collision == Blocks.SOLID)
                         {
-                            if (blockCollision == 3 || blockCollision == 4)
+                            if (blockCollision == Collision.LEFT || blockCollision == Collision.RIGHT)
                             {
                                 // Side hits push the player out horizontally and reset the
                                 // acceleration ramp.
@@ -455,7 +455,7 @@ namespace Hyperbolic
             {
                 var sprite = level.Sprites[i];
                 int collides = sprite.Collides(bounds);
-                if (collides != 0)
+                if (collides != Collision.NONE)
                 {
                     sprite.OnPlayerCollision(collides, this);
 
@@ -509,7 +509,7 @@ namespace Hyperbolic
         public void SpeedBoost()
         {
             speedBoostTimer = 2f;
-            level.powerupAnimatedFont = new AnimatedFont(level.fontHUD, "SPEED BOOST!", Color.White, new Vector2(800, MAX_FALL_SPEED), new Vector2(960, 600), 2f, 3f, level);
+            level.powerupAnimatedFont = new AnimatedFont(level.fontHUD, "SPEED BOOST!", Color.White, new Vector2(800, 1200), new Vector2(960, 600), 2f, 3f, level);
         }
 
         public void BoostLeft()
@@ -526,8 +526,6 @@ namespace Hyperbolic
 
         private void UpdateAnimations(GameTime gameTime)
         {
-            bool updateAnimation = true;
-
             if(velocity.X != 0 || velocity.Y != 0)
             {
                 if(velocity.Y < 0)
@@ -548,7 +546,7 @@ namespace Hyperbolic
             if (isDucked)
                 animation = duckAnimation;
 
-            if (updateAnimation) UpdateAnimation(gameTime);
+            UpdateAnimation(gameTime);
         }
 
         public void Bounce()
