@@ -250,15 +250,15 @@ namespace Hyperbolic
             levelNumber = game.LevelInfos[levelID].Number;
 
             Camera.ScrollingSpeed = 300f;
-            XmlNodeList experimentalNodeList = doc.GetElementsByTagName("scroll_speed");
-            if (experimentalNodeList.Count > 0 && experimentalNodeList[0].InnerText.Length > 0)
+            XmlNodeList scrollNodeList = doc.GetElementsByTagName("scroll_speed");
+            if (scrollNodeList.Count > 0 && scrollNodeList[0].InnerText.Length > 0)
             {
-                Camera.ScrollingSpeed = float.Parse(experimentalNodeList[0].InnerText);
+                Camera.ScrollingSpeed = float.Parse(scrollNodeList[0].InnerText);
             }
-            experimentalNodeList = doc.GetElementsByTagName("scroll_direction");
+            scrollNodeList = doc.GetElementsByTagName("scroll_direction");
             // Any non-empty scroll_direction value turns on vertical scrolling. The text itself is
             // not read.
-            if (experimentalNodeList.Count > 0 && experimentalNodeList[0].InnerText.Length > 0)
+            if (scrollNodeList.Count > 0 && scrollNodeList[0].InnerText.Length > 0)
             {                
                 Camera.VerticalScrolling = true;
             }
@@ -404,12 +404,12 @@ namespace Hyperbolic
                     case "DeathCircle":
                         int distance = 4;
                         bool antiClockWise = false;
-                        XmlNode experimentalDistanceNode = node.SelectSingleNode("distance");
-                        XmlNode experimentalCcwNode = node.SelectSingleNode("ccw");
-                        if (experimentalDistanceNode != null)
-                            distance = int.Parse(experimentalDistanceNode.InnerText);
-                        if (experimentalCcwNode != null)
-                            antiClockWise = bool.Parse(experimentalCcwNode.InnerText);
+                        XmlNode distanceNode = node.SelectSingleNode("distance");
+                        XmlNode ccwNode = node.SelectSingleNode("ccw");
+                        if (distanceNode != null)
+                            distance = int.Parse(distanceNode.InnerText);
+                        if (ccwNode != null)
+                            antiClockWise = bool.Parse(ccwNode.InnerText);
                         sprites.Add(new DeathCircle(position, distance, antiClockWise, this));
                         break;
                     case "BounceBall":
@@ -538,8 +538,8 @@ namespace Hyperbolic
                 game.GameFinishedScreen.Init();
             }
 
-            List<string> levelIDss = game.LevelIDList[game.CurrentWorldIndex];
-            int nextLevelIndex = levelIDss.IndexOf(levelID) + 1;
+            List<string> levelIDs = game.LevelIDList[game.CurrentWorldIndex];
+            int nextLevelIndex = levelIDs.IndexOf(levelID) + 1;
             // World index 3 never advances, so after any of its levels there is no next level.
             // "NAN" is not a key in LevelInfos, so the resume button then returns to level
             // selection.
@@ -547,16 +547,16 @@ namespace Hyperbolic
             {
                 nextLevelID = "NAN";
             }
-            else if (nextLevelIndex < levelIDss.Count)
+            else if (nextLevelIndex < levelIDs.Count)
             {
-                nextLevelID = levelIDss[nextLevelIndex];
+                nextLevelID = levelIDs[nextLevelIndex];
             }
             else if (game.CurrentWorldIndex + 1 < game.WorldInfos.Count)
             {
                 game.CurrentWorldIndex += 1;
                 game.LevelSelectionMenu.Init(game.CurrentWorldIndex);
-                levelIDss = game.LevelIDList[game.CurrentWorldIndex];
-                nextLevelID = levelIDss[0];
+                levelIDs = game.LevelIDList[game.CurrentWorldIndex];
+                nextLevelID = levelIDs[0];
             }
             else
             {
@@ -598,57 +598,57 @@ namespace Hyperbolic
 
         public int GetCollision(int xpos, int ypos)
         {
-            GameObject tmp;
-            // Columns left or right of the map report 0, unlike rows outside the map, which report
-            // 1 or 3.
+            GameObject cell;
+            // Columns left or right of the map report SOLID, unlike rows outside the map, which
+            // report EMPTY or FALL.
             if (xpos < 0 || xpos >= sizeX)
             {
-                return 0;
+                return Blocks.SOLID;
             }
-            // Anything above the top of the map reports 1, the same value as an empty cell, so the
-            // player can jump above row 0 without being stopped.
+            // Anything above the top of the map reports EMPTY, the same value as an empty cell, so
+            // the player can jump above row 0 without being stopped.
             if (ypos < 0)
             {
-                return 1;
+                return Blocks.EMPTY;
             }
             else if (ypos >= sizeY)
             {
-                // Rows below the grid count as floor for the first two rows past the edge (ypos -
-                // sizeY of 1 or 2) and as a fatal fall from the third on. With sizeY = 12, ypos
-                // 12..14 returns 1 and ypos 15 sets isFallingIntoDeath and returns 3.
+                // Rows below the grid are empty for the first three (ypos - sizeY of 0 to 2) and a
+                // fatal fall from the fourth on. With sizeY = 12, ypos 12..14 returns EMPTY and
+                // ypos 15 sets isFallingIntoDeath and returns FALL.
                 if (ypos - sizeY > 2)
                 {
                     player.isFallingIntoDeath = true;
-                    return 3;
+                    return Blocks.FALL;
                 }
                 else
                 {
-                    return 1;
+                    return Blocks.EMPTY;
                 }
             }
 
             // Layers are searched front to back from 0 to 3. An empty cell, or a cell whose
-            // OnTouch is 1, falls through to the next layer, so the first cell with any other
-            // OnTouch value decides. Layer 3 is returned even when its OnTouch is 1, and a cell
-            // empty in all four layers reports 1.
-            tmp = foregroundLayers[0].objects[xpos, ypos];
-            if (tmp == null || tmp.OnTouch == 1)
+            // OnTouch is EMPTY, falls through to the next layer, so the first cell with any other
+            // OnTouch value decides. Layer 3 is returned even when its OnTouch is EMPTY, and a cell
+            // empty in all four layers reports EMPTY.
+            cell = foregroundLayers[0].objects[xpos, ypos];
+            if (cell == null || cell.OnTouch == Blocks.EMPTY)
             {
-                tmp = foregroundLayers[1].objects[xpos, ypos];
-                if (tmp == null || tmp.OnTouch == 1)
+                cell = foregroundLayers[1].objects[xpos, ypos];
+                if (cell == null || cell.OnTouch == Blocks.EMPTY)
                 {
-                    tmp = foregroundLayers[2].objects[xpos, ypos];
-                    if (tmp == null || tmp.OnTouch == 1)
+                    cell = foregroundLayers[2].objects[xpos, ypos];
+                    if (cell == null || cell.OnTouch == Blocks.EMPTY)
                     {
-                        tmp = foregroundLayers[3].objects[xpos, ypos];
-                        if (tmp == null)
+                        cell = foregroundLayers[3].objects[xpos, ypos];
+                        if (cell == null)
                         {
-                            return 1;
+                            return Blocks.EMPTY;
                         }
                     }
                 }
             }
-            return tmp.OnTouch;
+            return cell.OnTouch;
         }
 
         public void Update(GameTime gameTime)
@@ -756,24 +756,24 @@ namespace Hyperbolic
             // same collision side value.
             for (int i = 0; i < sprites.Count; i++)
             {
-                Sprite tempSprite = sprites[i];
-                tempSprite.Update(gameTime);
+                Sprite sprite = sprites[i];
+                sprite.Update(gameTime);
                 for (int j = i + 1; j < sprites.Count; j++)
                 {
-                    Sprite tempSprite2 = sprites[j];
-                    int collisionSide = tempSprite.Collides(tempSprite2.Rect);
-                    if (collisionSide != 0)
+                    Sprite otherSprite = sprites[j];
+                    int collisionSide = sprite.Collides(otherSprite.Rect);
+                    if (collisionSide != Collision.NONE)
                     {
-                        tempSprite.OnSpriteCollision(collisionSide, tempSprite2);
-                        tempSprite2.OnSpriteCollision(collisionSide, tempSprite);
+                        sprite.OnSpriteCollision(collisionSide, otherSprite);
+                        otherSprite.OnSpriteCollision(collisionSide, sprite);
                     }
                 }
-                if (tempSprite is ICollectable)
+                if (sprite is ICollectable)
                 {
-                    ICollectable temp = (ICollectable)tempSprite;
-                    if (temp.Collected)
+                    ICollectable collectable = (ICollectable)sprite;
+                    if (collectable.Collected)
                     {
-                        sprites.Remove(tempSprite);
+                        sprites.Remove(sprite);
                         i--;
                     }
                 }
@@ -903,19 +903,19 @@ namespace Hyperbolic
             for (int k = 0; k < 4; k++)
             {
                 // Only tiles inside the camera window, plus two spare in each direction, are
-                // drawn. Tiles are drawn at 64 px even though the window is computed with
-                // DrawingTilesize.
+                // drawn.
                 for (int i = cameraTilePosX; i < sizeX && i < cameraTilePosX + HyperbolicGame.Width / HyperbolicGame.DrawingTilesize + 2; i++)
                     for (int j = cameraTilePosY; j < sizeY && j < cameraTilePosY + HyperbolicGame.Height / HyperbolicGame.DrawingTilesize + 2; j++)
                     {
-                        GameObject tmp = foregroundLayers[k].objects[i, j];
+                        GameObject cell = foregroundLayers[k].objects[i, j];
 
-                        if (tmp != null)
+                        if (cell != null)
                         {
-                            Texture2D td = game.TilesetTextures[tmp.TilesetIndex];
+                            Texture2D tileset = game.TilesetTextures[cell.TilesetIndex];
                             // The tile index is laid out row by row across the tileset. With a 512
                             // px wide sheet, 8 tiles fit per row, so tile 10 comes from (128, 64).
-                            spriteBatch.Draw(td, new Rectangle(i * 64, j * 64, 64, 64), new Rectangle(tmp.Tile % (td.Width / 64) * 64, tmp.Tile / (td.Width / 64) * 64, 64, 64), Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+                            spriteBatch.Draw(tileset, new Rectangle(i * HyperbolicGame.DrawingTilesize, j * HyperbolicGame.DrawingTilesize, HyperbolicGame.DrawingTilesize, HyperbolicGame.DrawingTilesize),
+                                new Rectangle(cell.Tile % (tileset.Width / HyperbolicGame.Tilesize) * HyperbolicGame.Tilesize, cell.Tile / (tileset.Width / HyperbolicGame.Tilesize) * HyperbolicGame.Tilesize, HyperbolicGame.Tilesize, HyperbolicGame.Tilesize), Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
                         }
                     }
             }
