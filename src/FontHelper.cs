@@ -36,9 +36,9 @@ namespace Hyperbolic
             foreach (string str in strings)
             {
                 float strWidth = font.MeasureString(str).X * scale;
-                float lineWidth2 = font.MeasureString(lines[lineCount]).X * scale;
+                float currentLineWidth = font.MeasureString(lines[lineCount]).X * scale;
 
-                if (lines[lineCount] != "" && lineWidth2 + strWidth > lineWidth)
+                if (lines[lineCount] != "" && currentLineWidth + strWidth > lineWidth)
                 {
                     lineCount++;    
                     lines.Add("");
@@ -52,10 +52,10 @@ namespace Hyperbolic
 
             for (int i = 0; i < lines.Count; i++)
             {
-                float wordWidth = font.MeasureString(lines[i]).X * scale;
+                float textWidth = font.MeasureString(lines[i]).X * scale;
                 // Centers each line in the box. For example, a 300-pixel line in a 500-pixel box
                 // is moved right by 100.
-                float centerOffset = (lineWidth - wordWidth)/2;
+                float centerOffset = (lineWidth - textWidth)/2;
 
                 spriteBatch.DrawString(font, lines[i],
                     new Vector2(position.X + centerOffset, position.Y + textHeight*i), color, 0, Vector2.Zero, scale, SpriteEffects.None, 1);

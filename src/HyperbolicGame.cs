@@ -223,7 +223,7 @@ namespace Hyperbolic
 			// Scale from the fixed 1280x720 design space to the device viewport; at 1920x1080 this
 			// is (1.5, 1.5). Touch positions are divided by it and every render target is
 			// stretched by it.
-			Relation = new Vector2((float)Resolution.X / (float)Width, (float)Resolution.Y / (float)Height);
+			Relation = new Vector2((float)Resolution.X / Width, (float)Resolution.Y / Height);
 			
 			// The back buffer is set to the native viewport size, and all drawing is done at
 			// 1280x720 into render targets that are then stretched to it.
@@ -449,22 +449,22 @@ namespace Hyperbolic
 		}
 		public void ShowInterstitialAd()
 		{
-			InterstitialAd FinalAd = AdWrapper.ConstructFullPageAdd(Activity, "YOUR_AD_UNIT_ID");
+			InterstitialAd ad = AdWrapper.ConstructFullPageAdd(Activity, "YOUR_AD_UNIT_ID");
 			
-			MyAdListener killi = new MyAdListener();
+			MyAdListener adListener = new MyAdListener();
 			
 			// The ad is shown only from its loaded callback, once the loaded state has been
 			// checked.
-			killi.AdLoaded += delegate{	
-				if(FinalAd.IsLoaded)
+			adListener.AdLoaded += delegate{	
+				if(ad.IsLoaded)
 				{
-					FinalAd.Show();
+					ad.Show();
 				}
 			};
 			
-			FinalAd.AdListener = killi;
+			ad.AdListener = adListener;
 			
-			AdWrapper.CustomBuild(FinalAd);
+			AdWrapper.CustomBuild(ad);
 		}
 		
 		/// <summary>
