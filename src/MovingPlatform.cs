@@ -25,7 +25,7 @@ namespace Hyperbolic
 		Vector2 direction;
 
 		public MovingPlatform (Vector2 position, int movingDirection, int movingInterval, Texture2D texture, int width, Level level)
-			: base(position, width * 64, 64, level)
+			: base(position, width * HyperbolicGame.Tilesize, HyperbolicGame.Tilesize, level)
 		{
 			this.texture = texture;
 			tileWidth = width;
@@ -39,8 +39,8 @@ namespace Hyperbolic
 
 		public override void OnPlayerCollision (int collision, Player player)
 		{
-			// Collision code 1 snaps the player's hitbox onto the top surface and marks them grounded.
-			if (collision == 1) {
+			// A top collision snaps the player's hitbox onto the top surface and marks them grounded.
+			if (collision == Collision.TOP) {
 				player.Position = new Vector2 (player.Position.X, player.Position.Y - (player.Rect.Bottom - position.Y));
 				player.Standing = true;
 				player.isOnGround = true;
@@ -90,7 +90,7 @@ namespace Hyperbolic
 		public override void Draw (SpriteBatch spriteBatch)
 		{
 			for (int i = 0; i < tileWidth; i++) {
-				spriteBatch.Draw (texture, new Rectangle ((int)position.X + i * 64, (int)position.Y, 64, 64), Microsoft.Xna.Framework.Color.White);
+				spriteBatch.Draw (texture, new Rectangle ((int)position.X + i * HyperbolicGame.Tilesize, (int)position.Y, HyperbolicGame.Tilesize, HyperbolicGame.Tilesize), Color.White);
 			}
 		}
 	}
