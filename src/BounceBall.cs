@@ -16,7 +16,7 @@ namespace Hyperbolic
 
         public BounceBall(Vector2 position, Level level)
             : base(position, 64, 64, new Animation(level.LoadTexture("Sprites/ball" + level.game.CurrentWorldIndex),
-                new Microsoft.Xna.Framework.Point(0, 0), 64, 64), level)
+                new Point(0, 0), 64, 64), level)
         {
             Gravity = true;
         }

@@ -10,7 +10,7 @@ namespace Hyperbolic
     public class HorizontalBall : BasicSprite
     {
         public HorizontalBall(Vector2 position, int speed, int direction, Level level) : 
-            base(position, 64, 64, new Animation(level.LoadTexture("Sprites/ball" + level.game.CurrentWorldIndex), new Microsoft.Xna.Framework.Point(0, 0), 64, 64), level)
+            base(position, 64, 64, new Animation(level.LoadTexture("Sprites/ball" + level.game.CurrentWorldIndex), new Point(0, 0), 64, 64), level)
         {
             MovingDirection = new Vector2(direction, 0);
             MovingHorizontally = true;

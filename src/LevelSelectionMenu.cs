@@ -303,28 +303,28 @@ namespace Hyperbolic
 					}
 
 
-					spriteBatch.Draw (backgroundTexture3, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, y), Microsoft.Xna.Framework.Color.White);
-					spriteBatch.Draw (backgroundTexture2, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, y), Microsoft.Xna.Framework.Color.White);
-					spriteBatch.Draw (backgroundTexture1, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, y), Microsoft.Xna.Framework.Color.White); 
+					spriteBatch.Draw (backgroundTexture3, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, y), Color.White);
+					spriteBatch.Draw (backgroundTexture2, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, y), Color.White);
+					spriteBatch.Draw (backgroundTexture1, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, y), Color.White); 
 
 				} else if (worldIndex == 2) {	// hell
-					spriteBatch.Draw (backgroundTexture3, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 400), Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw (backgroundTexture3, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 400), Color.White);
 
-					spriteBatch.Draw (backgroundTexture2, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 500), Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw (backgroundTexture2, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 500), Color.White);
 
-					spriteBatch.Draw (backgroundTexture1, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 600), Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw (backgroundTexture1, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 600), Color.White);
 				} else if (worldIndex == 3) {	// space
 				
-					spriteBatch.Draw (backgroundTexture3, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 0), Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw (backgroundTexture3, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 0), Color.White);
 
-					spriteBatch.Draw (backgroundTexture2, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 0), Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw (backgroundTexture2, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 0), Color.White);
 
-					spriteBatch.Draw (backgroundTexture1, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 450), Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw (backgroundTexture1, new Vector2 (movingBackgroundPosX + i * backgroundTexture1.Width, 450), Color.White);
 				}
 
 			}
 
-			spriteBatch.Draw (headerTexture, new Rectangle (180, 20, 900, 100), Microsoft.Xna.Framework.Color.White);
+			spriteBatch.Draw (headerTexture, new Rectangle (180, 20, 900, 100), Color.White);
 
 			buttonPreviousWorld.Draw (spriteBatch, SpriteEffects.FlipHorizontally);
 			buttonNextWorld.Draw (spriteBatch);

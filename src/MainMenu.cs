@@ -122,10 +122,10 @@ namespace Hyperbolic
 			int count = HyperbolicGame.Width / movingBackgroundTexture.Width;
 
 			for (int i = 0; i < count + 2; i++) {
-				spriteBatch.Draw (movingBackgroundTexture, new Vector2 (movingBackgroundPosX + i * movingBackgroundTexture.Width, 0), Microsoft.Xna.Framework.Color.White);
+				spriteBatch.Draw (movingBackgroundTexture, new Vector2 (movingBackgroundPosX + i * movingBackgroundTexture.Width, 0), Color.White);
 			}
 
-			spriteBatch.Draw (backgroundTexture, new Rectangle (0, 300, HyperbolicGame.Width, 420), Microsoft.Xna.Framework.Color.White);
+			spriteBatch.Draw (backgroundTexture, new Rectangle (0, 300, HyperbolicGame.Width, 420), Color.White);
 
 			playButton.Draw (spriteBatch);
 			infoButton.Draw (spriteBatch);

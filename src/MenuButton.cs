@@ -38,7 +38,7 @@ namespace Hyperbolic
 
 		public void Draw (SpriteBatch spriteBatch)
 		{
-			spriteBatch.Draw (texture, new Rectangle (x, y, width, height), Microsoft.Xna.Framework.Color.White);
+			spriteBatch.Draw (texture, new Rectangle (x, y, width, height), Color.White);
 		}
 
 		public void Draw (SpriteBatch spriteBatch, Color color)
